@@ -1,0 +1,7 @@
+namespace SYROZA.SymbolFactory.API
+{
+    internal class EnhancedCategoryHeader : CategoryHeaderBase
+    {        
+        internal short CategoryType;                
+    }
+}
