@@ -9,13 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using C5h9CNe0VvYreJOkmPS0;
-using hOnLmre0m1SsnVl1BZ6H;
-using l8XuB5ehYdtoObJP8TbL;
-using ljE1axevbMWHZ0bqnXit;
-using O6EUlreh6UOV7VBMdECx;
-using RmgSqKe0Xgh2txyuV5m2;
-using w3bfkWehqJ51JWSU8E6t;
+using SYROZA.SymbolFactory.API;
 namespace SymbolImaging
 {
     internal class SymbolShape
@@ -33,17 +27,17 @@ namespace SymbolImaging
         private int m_width;
         private int m_height;
         private int m_shadeLevel;
-        private FillStyle m_shading;
+        private FillColorModeOptions m_shading;
         private string m_primaryColorText;
         private string m_backgroundColorText;
         private Color _iconColor;
-        private List<SymbolLayer> _layers;
+        private List<SFGroup> _layers;
         private Matrix _transform;
         private byte[] _imageBytes;
         internal int Resolution;
         private Color _secondaryColor;
         private string _secondaryColorText;
-        internal List<SymbolLayer> CurrentLayers;
+        internal List<SFGroup> CurrentLayers;
         internal List<SolidColorBrush> FillBrushes;
         internal List<SolidColorBrush> ChildFillBrushes;
         internal List<SolidColorBrush> StrokeBrushes;
@@ -239,7 +233,7 @@ namespace SymbolImaging
         /// <summary>
         /// Gets/Sets the fill style
         /// </summary>
-        internal FillStyle Shading
+        internal FillColorModeOptions Shading
         {
             get
             {
@@ -302,7 +296,7 @@ namespace SymbolImaging
         /// <summary>
         /// Gets/Sets the layers of the symbol.
         /// </summary>
-        internal List<SymbolLayer> Layers
+        internal List<SFGroup> Layers
         {
             get
             {
@@ -492,7 +486,7 @@ namespace SymbolImaging
 
             if (ShadeLevel >= 0 && ShadeLevel < 4)
             {
-                Shading = (FillStyle)ShadeLevel;
+                Shading = (FillColorModeOptions)ShadeLevel;
             }
 
             if (!string.IsNullOrEmpty(SecondaryColorText))
@@ -517,16 +511,16 @@ namespace SymbolImaging
             NetToolKit.NetFile.SplitPath(ImageFilePath, ref dir, ref filename, ref extension, ref fullpath);
             FileName = filename;
             FileExtension = extension;
-            var document = new SymbolDocument();
-            document.TwAehEh2S1h(ImageFilePath);
-            document.lkxehHkDVNK(extension);
-            document.zhce0AotPS3(Timestamp);
-            document.yE0e08mN3gm();
-            PayloadText = new string((char[])((InstanceHolder)document.xt1ehbv9pki).pendingResult);
-            Index = ((InstanceHolder)document.xt1ehbv9pki).c9Ce0YmVanw;
-            if (document.HKtehOJuKUg == null) return null;
-            if (document.HKtehOJuKUg.Count < 1) return null;
-            return RenderDocumentItems(document.HKtehOJuKUg);
+            var document = new EnhancedCategory();
+            document.CategoryPath = ImageFilePath;
+            document.FileName = extension;
+            document.ReadCategoryFile(Timestamp);
+            document.ReadCategoryHeader();
+            PayloadText = new string((char[])((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Description);
+            Index = ((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Count;
+            if (document.SymbolsInCategory == null) return null;
+            if (document.SymbolsInCategory.Count < 1) return null;
+            return RenderDocumentItems(document.SymbolsInCategory);
         }
 
         /// <summary>
@@ -534,15 +528,15 @@ namespace SymbolImaging
         /// </summary>
         internal SYROZA.SymbolFactory.API.ImageData[] LoadDocumentFromBytes()
         {
-            var document = new SymbolDocument();
-            document.qpnehBBD3l3(ImageBytes);
-            document.QfTe0ReAZkL(Timestamp);
-            document.lYqe0LGWBTT();
-            PayloadText = new string((char[])((InstanceHolder)document.xt1ehbv9pki).pendingResult);
-            Index = ((InstanceHolder)document.xt1ehbv9pki).c9Ce0YmVanw;
-            if (document.HKtehOJuKUg != null && document.HKtehOJuKUg.Count >= 1)
+            var document = new EnhancedCategory();
+            document.CategoryFileData = ImageBytes;
+            document.ReadCategoryFileData(Timestamp);
+            document.ReadCategoryHeaderData();
+            PayloadText = new string((char[])((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Description);
+            Index = ((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Count;
+            if (document.SymbolsInCategory != null && document.SymbolsInCategory.Count >= 1)
             {
-                return RenderDocumentItems(document.HKtehOJuKUg);
+                return RenderDocumentItems(document.SymbolsInCategory);
             }
             return null;
         }
@@ -552,14 +546,14 @@ namespace SymbolImaging
         /// </summary>
         internal SYROZA.SymbolFactory.API.ImageData[] LoadGroupFromBytes()
         {
-            var group = new SymbolGroup();
-            group.uBje010MPxI(ImageBytes);
-            group.Fdwe0ePPu00(Timestamp);
-            PayloadText = new string((char[])((InstanceHolder)group.Jgae0ipi1Cu).pendingResult);
-            Index = ((InstanceHolder)group.Jgae0ipi1Cu).c9Ce0YmVanw;
-            if (group.eVje0S5GIkT != null && group.eVje0S5GIkT.Count >= 1)
+            var group = new BasicCategory();
+            group.CategoryFileData = ImageBytes;
+            group.ReadCategoryFileData(Timestamp);
+            PayloadText = new string((char[])((CategoryHeaderBase)group.CategoryFileHeaderBase).Description);
+            Index = ((CategoryHeaderBase)group.CategoryFileHeaderBase).Count;
+            if (group.SymbolsInCategory != null && group.SymbolsInCategory.Count >= 1)
             {
-                return RenderGroupItems(group.eVje0S5GIkT);
+                return RenderGroupItems(group.SymbolsInCategory);
             }
             return null;
         }
@@ -576,15 +570,15 @@ namespace SymbolImaging
             NetToolKit.NetFile.SplitPath(ImageFilePath, ref dir, ref filename, ref extension, ref fullpath);
             FileName = filename;
             FileExtension = extension;
-            var group = new SymbolGroup();
-            group.rEXe0o1f1AT(ImageFilePath);
-            group.D3ge0jfnusI(extension);
-            group.Quce04ETnld(Timestamp);
-            PayloadText = new string((char[])((InstanceHolder)group.Jgae0ipi1Cu).pendingResult);
-            Index = ((InstanceHolder)group.Jgae0ipi1Cu).c9Ce0YmVanw;
-            if (group.eVje0S5GIkT != null && group.eVje0S5GIkT.Count >= 1)
+            var group = new BasicCategory();
+            group.CategoryPath = ImageFilePath;
+            group.FileName = extension;
+            group.ReadCategoryFile(Timestamp);
+            PayloadText = new string((char[])((CategoryHeaderBase)group.CategoryFileHeaderBase).Description);
+            Index = ((CategoryHeaderBase)group.CategoryFileHeaderBase).Count;
+            if (group.SymbolsInCategory != null && group.SymbolsInCategory.Count >= 1)
             {
-                return RenderGroupItems(group.eVje0S5GIkT);
+                return RenderGroupItems(group.SymbolsInCategory);
             }
             return null;
         }
@@ -592,19 +586,19 @@ namespace SymbolImaging
         /// <summary>
         /// Renders every item of a symbol group into PNG image data.
         /// </summary>
-        private SYROZA.SymbolFactory.API.ImageData[] RenderGroupItems(ObservableCollection<s4UUGgevOhKwKNig1Cmm> items)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderGroupItems(ObservableCollection<SymbolInformationDetails> items)
         {
             var images = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush backgroundcolor = Brushes.Transparent;
             MemoryStream stream = null;
-            foreach (s4UUGgevOhKwKNig1Cmm item in items)
+            foreach (SymbolInformationDetails item in items)
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-                Viewbox viewbox = CreateViewbox(item, (SymbolKind)1, false);
+                Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)1, false);
                 viewbox.Height = Height;
                 viewbox.Width = Width;
                 viewbox.Stretch = Stretch.Uniform;
-                viewbox.Tag = item.Timestamp;
+                viewbox.Tag = item.SymbolHandle;
                 viewbox.Measure(new Size(Width, Height));
                 viewbox.Arrange(new Rect(0, 0, Width, Height));
                 if (viewbox.Child is Canvas)
@@ -620,9 +614,9 @@ namespace SymbolImaging
                 }
                 viewbox.UpdateLayout();
                 System.Drawing.Bitmap encodedImage = null;
-                if (item.Mode == 5 || item.Mode == 4 || item.Mode == 7)
+                if (item.SymbolType == 5 || item.SymbolType == 4 || item.SymbolType == 7)
                 {
-                    encodedImage = RenderBitmap(viewbox, (byte[])item.plievYWhTyn, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
+                    encodedImage = RenderBitmap(viewbox, (byte[])item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
                 else if (viewbox.ActualWidth <= 2)
                 {
@@ -645,7 +639,7 @@ namespace SymbolImaging
                 image.Source = src;
                 imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
                 imgElem.Size = imgElem.SymbolData.Length;
-                imgElem.Description = (string)item.oGIevFBSINN;
+                imgElem.Description = (string)item.SymbolDescription;
                 images.Add(imgElem);
             }
             return images.ToArray();
@@ -654,19 +648,19 @@ namespace SymbolImaging
         /// <summary>
         /// Renders every item of a symbol document into PNG image data.
         /// </summary>
-        private SYROZA.SymbolFactory.API.ImageData[] RenderDocumentItems(ObservableCollection<s4UUGgevOhKwKNig1Cmm> items)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderDocumentItems(ObservableCollection<SymbolInformationDetails> items)
         {
             var images = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush backgroundcolor = Brushes.Transparent;
             MemoryStream stream = null;
-            foreach (s4UUGgevOhKwKNig1Cmm item in items)
+            foreach (SymbolInformationDetails item in items)
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-                Viewbox viewbox = CreateViewbox(item, (SymbolKind)0, false);
+                Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)0, false);
                 viewbox.Height = Height;
                 viewbox.Width = Width;
                 viewbox.Stretch = Stretch.Uniform;
-                viewbox.Tag = item.Timestamp;
+                viewbox.Tag = item.SymbolHandle;
                 viewbox.Measure(new Size(Width, Height));
                 viewbox.Arrange(new Rect(0, 0, Width, Height));
                 SyncLayersFromCanvas(viewbox);
@@ -674,7 +668,7 @@ namespace SymbolImaging
                 {
                     TagLayersWithShading(IconColor, Shading);
                 }
-                if (item.Mode != 5 && item.Mode != 4 && item.Mode != 7)
+                if (item.SymbolType != 5 && item.SymbolType != 4 && item.SymbolType != 7)
                 {
                     if (Layers == null || Layers.Count == 0)
                     {
@@ -691,9 +685,9 @@ namespace SymbolImaging
                 }
                 viewbox.UpdateLayout();
                 System.Drawing.Bitmap encodedImage;
-                if (item.Mode == 5 || item.Mode == 4 || item.Mode == 7)
+                if (item.SymbolType == 5 || item.SymbolType == 4 || item.SymbolType == 7)
                 {
-                    encodedImage = RenderBitmap(viewbox, (byte[])item.plievYWhTyn, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
+                    encodedImage = RenderBitmap(viewbox, (byte[])item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
                 else
                 {
@@ -704,7 +698,7 @@ namespace SymbolImaging
                 image.Source = src;
                 imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
                 imgElem.Size = imgElem.SymbolData.Length;
-                imgElem.Description = (string)item.oGIevFBSINN;
+                imgElem.Description = (string)item.SymbolDescription;
                 images.Add(imgElem);
             }
             return images.ToArray();
@@ -1002,17 +996,17 @@ namespace SymbolImaging
         /// <summary>
         /// Creates the Viewbox that shows the symbol item.
         /// </summary>
-        private Viewbox CreateViewbox(s4UUGgevOhKwKNig1Cmm item, SymbolKind kind, bool fixedSize = false)
+        private Viewbox CreateViewbox(SymbolInformationDetails item, CategoryTypeEnum kind, bool fixedSize = false)
         {
             try
             {
-                int mode = item.Mode;
+                int mode = item.SymbolType;
                 if (mode == 5 || mode == 7 || mode == 4)
                 {
                     System.Windows.Controls.Image image = null;
                     try
                     {
-                        image = NetToolKit.NetMisc.GetImageFromBytes((byte[])item.plievYWhTyn);
+                        image = NetToolKit.NetMisc.GetImageFromBytes((byte[])item.Data);
                     }
                     catch (Exception)
                     {
@@ -1031,12 +1025,12 @@ namespace SymbolImaging
                 {
                     lock (this)
                     {
-                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.plievYWhTyn));
+                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.Data));
                     }
                 }
                 if ((int)kind == 1)
                 {
-                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.plievYWhTyn));
+                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.Data));
                 }
             }
             catch (Exception ex)
@@ -1065,7 +1059,7 @@ namespace SymbolImaging
             if (((Viewbox)uie).Child is Canvas)
             {
                 var canvas = (Canvas)((Viewbox)uie).Child;
-                Layers = SymbolLayer.oGgehcD0ZiZ(canvas);
+                Layers = SFGroup.CreateGroups(canvas);
             }
         }
 
@@ -1080,25 +1074,25 @@ namespace SymbolImaging
             }
             for (int i = 0; i < Layers.Count; i++)
             {
-                Layers[i].NeIehonUCy6();
+                Layers[i].AddBorderToGroup();
             }
         }
 
         /// <summary>
         /// Applies the color and fill style to every layer and tags its canvas.
         /// </summary>
-        internal void TagLayersWithShading(Color colorToApply, FillStyle hr)
+        internal void TagLayersWithShading(Color colorToApply, FillColorModeOptions hr)
         {
             if (Layers == null)
             {
                 return;
             }
             string hatchstyle;
-            if (hr == FillStyle.Solid)
+            if (hr == FillColorModeOptions.Solid)
             {
                 hatchstyle = "Solid";
             }
-            else if (hr == FillStyle.Shaded)
+            else if (hr == FillColorModeOptions.Shaded)
             {
                 hatchstyle = "Shaded";
             }
@@ -1112,8 +1106,8 @@ namespace SymbolImaging
             }
             for (int i = 0; i < Layers.Count; i++)
             {
-                var canvas = (Canvas)(Layers[i].gRGehiZofq5());
-                Layers[i].V0RehK1A2LD(colorToApply, hr);
+                var canvas = (Canvas)(Layers[i].GroupRoot);
+                Layers[i].ChangeGroupColor(colorToApply, hr);
                 ((FrameworkElement)(canvas)).Tag = "#00000000," + colorToApply.ToString() + "," + hatchstyle + ",0,None";
             }
         }
@@ -1121,7 +1115,7 @@ namespace SymbolImaging
         /// <summary>
         /// Applies the color and fill style to every layer.
         /// </summary>
-        internal void ApplyLayerShading(Color colorToApply, FillStyle hr)
+        internal void ApplyLayerShading(Color colorToApply, FillColorModeOptions hr)
         {
             if (Layers == null)
             {
@@ -1129,7 +1123,7 @@ namespace SymbolImaging
             }
             for (int i = 0; i < Layers.Count; i++)
             {
-                Layers[i].v7GehjVLgeP(colorToApply, hr);
+                Layers[i].ChangeGroupStrokeColor(colorToApply, hr);
             }
         }
 
@@ -1144,12 +1138,12 @@ namespace SymbolImaging
         {
             int offset = 0;
             SYROZA.SymbolFactory.API.ImageData img = default(SYROZA.SymbolFactory.API.ImageData);
-            var document = new SymbolDocument();
-            document.qpnehBBD3l3(ImageBytes);
-            document.cNWe0aueVVT();
-            if (document.HKtehOJuKUg != null && document.HKtehOJuKUg.Count >= 1)
+            var document = new EnhancedCategory();
+            document.CategoryFileData = ImageBytes;
+            document.ReadSymbolData();
+            if (document.SymbolsInCategory != null && document.SymbolsInCategory.Count >= 1)
             {
-                return RenderSymbol(document.HKtehOJuKUg[0], fixedSize, ref offset);
+                return RenderSymbol(document.SymbolsInCategory[0], fixedSize, ref offset);
             }
             return img;
         }
@@ -1157,12 +1151,12 @@ namespace SymbolImaging
         /// <summary>
         /// Renders one symbol item with the current colors into PNG image data.
         /// </summary>
-        private SYROZA.SymbolFactory.API.ImageData RenderSymbol(s4UUGgevOhKwKNig1Cmm element, bool fixedSize, ref int offset)
+        private SYROZA.SymbolFactory.API.ImageData RenderSymbol(SymbolInformationDetails element, bool fixedSize, ref int offset)
         {
             Brush backgroundcolor = Brushes.Transparent;
             MemoryStream stream = null;
             var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-            Viewbox viewbox = CreateViewbox(element, (SymbolKind)0, fixedSize);
+            Viewbox viewbox = CreateViewbox(element, (CategoryTypeEnum)0, fixedSize);
             if (!fixedSize)
             {
                 System.Drawing.Rectangle bounds;
@@ -1194,7 +1188,7 @@ namespace SymbolImaging
             }
             viewbox.UseLayoutRounding = true;
             viewbox.Stretch = Stretch.Uniform;
-            viewbox.Tag = element.Timestamp;
+            viewbox.Tag = element.SymbolHandle;
             SyncLayersFromCanvas(viewbox);
             if (!string.IsNullOrEmpty(PrimaryColorText) && Layers != null && Layers.Count >= 0)
             {
@@ -1204,7 +1198,7 @@ namespace SymbolImaging
             {
                 ApplyLayerShading(SecondaryColor, Shading);
             }
-            bool isBitmap = element.Mode == 5 || element.Mode == 4 || element.Mode == 7;
+            bool isBitmap = element.SymbolType == 5 || element.SymbolType == 4 || element.SymbolType == 7;
             if (!isBitmap && (Layers == null || Layers.Count == 0))
             {
                 var canvas = (Canvas)viewbox.Child;
@@ -1228,7 +1222,7 @@ namespace SymbolImaging
             System.Drawing.Bitmap encodedImage;
             if (isBitmap)
             {
-                encodedImage = RenderBitmap(viewbox, (byte[])element.plievYWhTyn, "PNG",
+                encodedImage = RenderBitmap(viewbox, (byte[])element.Data, "PNG",
                     new Size(viewbox.Width, viewbox.Height),
                     backgroundcolor, true, out stream, 0, 0);
             }
@@ -1244,7 +1238,7 @@ namespace SymbolImaging
             image.Source = src;
             imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
             imgElem.Size = imgElem.SymbolData.Length;
-            imgElem.Description = (string)element.oGIevFBSINN;
+            imgElem.Description = (string)element.SymbolDescription;
             return imgElem;
         }
 
