@@ -595,6 +595,7 @@ namespace SymbolImaging
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
                 Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)1, false);
+                if (viewbox == null) continue;
                 viewbox.Height = Height;
                 viewbox.Width = Width;
                 viewbox.Stretch = Stretch.Uniform;
@@ -618,11 +619,11 @@ namespace SymbolImaging
                 {
                     encodedImage = RenderBitmap(viewbox, (byte[])item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
-                else if (viewbox.ActualWidth <= 2)
+                else if (viewbox.ActualWidth <= 2 && viewbox.ActualHeight > 2)
                 {
                     encodedImage = NetToolKit.NetMisc.GetEncodedImage(viewbox, "PNG", new Size(2, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
-                else if (viewbox.ActualHeight <= 2)
+                else if (viewbox.ActualHeight <= 2 && viewbox.ActualWidth > 2)
                 {
                     encodedImage = NetToolKit.NetMisc.GetEncodedImage(viewbox, "PNG", new Size(viewbox.ActualWidth, 2), backgroundcolor, true, out stream, 0, 0);
                 }
@@ -657,6 +658,7 @@ namespace SymbolImaging
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
                 Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)0, false);
+                if (viewbox == null) continue;
                 viewbox.Height = Height;
                 viewbox.Width = Width;
                 viewbox.Stretch = Stretch.Uniform;
@@ -945,7 +947,7 @@ namespace SymbolImaging
             }
             NetToolKit.NetMisc.GetDrawingContext(drawingVisual, background, size, visualBrush);
 
-            var source = new System.Drawing.Bitmap(new MemoryStream(imageBytes));
+            using var source = new System.Drawing.Bitmap(new MemoryStream(imageBytes));
             var target = new System.Drawing.Bitmap((int)size.Width, (int)size.Height, source.PixelFormat);
             stream = new MemoryStream(imageBytes);
 
@@ -959,6 +961,7 @@ namespace SymbolImaging
                 || pixelFormat == System.Drawing.Imaging.PixelFormat.Format16bppGrayScale)
             {
                 result = new System.Drawing.Bitmap(source, new System.Drawing.Size((int)size.Width, (int)size.Height));
+                target.Dispose();
             }
             else
             {
@@ -982,15 +985,28 @@ namespace SymbolImaging
                 graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
                 graphics.DrawImage(result, new System.Drawing.Rectangle(0, 0, (int)size.Width, (int)size.Height));
             }
+            result.Dispose();
             return output;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
-        /// Converts a GDI bitmap into a WPF bitmap source.
+        /// Converts a GDI bitmap into a WPF bitmap source, then releases the bitmap and its handle.
         /// </summary>
         private BitmapSource ToBitmapSource(System.Drawing.Bitmap bitmap)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr handle = bitmap.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(handle);
+                bitmap.Dispose();
+            }
         }
 
         /// <summary>
@@ -1051,7 +1067,7 @@ namespace SymbolImaging
             {
                 return;
             }
-            CurrentLayers = Layers;
+            CurrentLayers = Layers == null ? null : new List<SFGroup>(Layers);
             if (Layers != null)
             {
                 Layers.Clear();
@@ -1157,6 +1173,11 @@ namespace SymbolImaging
             MemoryStream stream = null;
             var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
             Viewbox viewbox = CreateViewbox(element, (CategoryTypeEnum)0, fixedSize);
+            if (viewbox == null)
+            {
+                offset = -100;
+                return imgElem;
+            }
             if (!fixedSize)
             {
                 System.Drawing.Rectangle bounds;

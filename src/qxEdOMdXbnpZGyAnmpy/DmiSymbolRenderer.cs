@@ -433,6 +433,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                 SYROZA.SymbolFactory.API.ImageData PaImageInfo;
                 PaImageInfo = new SYROZA.SymbolFactory.API.ImageData();
                 Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.XAML);
+                if (vwTest == null) continue;
                 vwTest.Height = GetHeight();
                 vwTest.Width = GetWidth();
                 vwTest.Stretch = Stretch.Uniform;
@@ -784,6 +785,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                 SYROZA.SymbolFactory.API.ImageData PaImageInfo;
                 PaImageInfo = new SYROZA.SymbolFactory.API.ImageData();
                 Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.EncodedBytes);
+                if (vwTest == null) continue;
                 vwTest.Height = GetHeight();
                 vwTest.Width = GetWidth();
                 vwTest.Stretch = Stretch.Uniform;
@@ -879,7 +881,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
             NetToolKit.NetMisc.GetDrawingContext(drawingVisual, backgroundBrush, originalSize, visualBrush);
 
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(new MemoryStream(ImageBytes));
+            using System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(new MemoryStream(ImageBytes));
             System.Drawing.Bitmap bitmap0 = new System.Drawing.Bitmap((int)originalSize.Width, (int)originalSize.Height, bmp.PixelFormat);
             stream = new MemoryStream(ImageBytes);
 
@@ -891,6 +893,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                 bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format16bppGrayScale)
             {
                 retVal = new System.Drawing.Bitmap(bmp, new System.Drawing.Size((int)originalSize.Width, (int)originalSize.Height));
+                bitmap0.Dispose();
             }
             else
             {
@@ -911,16 +914,28 @@ namespace qxEdOMdXbnpZGyAnmpy
                     output.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.Half;
                     output.DrawImage(retVal, new System.Drawing.Rectangle(0, 0, (int)originalSize.Width, (int)originalSize.Height));
                 }
+                retVal.Dispose();
                 return smoothBitmap;
             }
 
             return retVal;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private BitmapSource ImageSourceFromBitmap(System.Drawing.Bitmap bmp)
         {
             var handle = bmp.GetHbitmap();
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(handle, System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(handle, System.IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(handle);
+                bmp.Dispose();
+            }
         }
 
         private Viewbox CreateViewbox(R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7 symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ enType, bool IsNeedThumbnail = false)
@@ -978,7 +993,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             if (!(wElement is Viewbox))
                 return;
 
-            previousComponents = GetComponents();
+            previousComponents = GetComponents() == null ? null : new List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO>(GetComponents());
 
             if (GetComponents() != null)
             {
@@ -1080,6 +1095,11 @@ namespace qxEdOMdXbnpZGyAnmpy
             SYROZA.SymbolFactory.API.ImageData ImageTagData;
             ImageTagData = new SYROZA.SymbolFactory.API.ImageData();
             Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.EncodedBytes, IsNeedThumbnail);
+            if (vwTest == null)
+            {
+                index = -100;
+                return ImageTagData;
+            }
             if (!IsNeedThumbnail)
             {
                 if (vwTest.Child != null && vwTest.Child.GetType() == typeof(Canvas))
