@@ -75,6 +75,7 @@ namespace SYROZA.SymbolFactory.API
                             if (symbolHandle == SymHandle)
                             {                                
                                 SymbolsInCategory.Add(DecodeSymbolHash(itemValue.Value as Hashtable));
+                                resourceReader.Close();
                                 return 1;
                             }
                         }
@@ -149,6 +150,7 @@ namespace SYROZA.SymbolFactory.API
                                 if (symbolHandle == SymHandle)
                                 {
                                     SymbolsInCategory.Add(DecodeSymbolHash(itemValue.Value as Hashtable));
+                                    resourceReader.Close();
                                     return 1;
                                 }
                             }

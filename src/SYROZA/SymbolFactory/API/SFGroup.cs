@@ -136,7 +136,8 @@ namespace SYROZA.SymbolFactory.API
                     // tag marks it as added here and not part of the symbol.
                     BorderAroundGroup.BorderBrush = new SolidColorBrush(Colors.Transparent);
                     BorderAroundGroup.Tag = "AddedBySF";
-                    theCanvas.Children.Add(BorderAroundGroup);
+                    if (!theCanvas.Children.Contains(BorderAroundGroup))
+                        theCanvas.Children.Add(BorderAroundGroup);
                 }
             }
         }

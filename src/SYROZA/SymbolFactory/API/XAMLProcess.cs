@@ -268,12 +268,11 @@ namespace SYROZA.SymbolFactory.API
                 tmpstyle = StyleValue;
             }
             string newStyle = string.Empty;
-            // A four-character value such as "#abc" becomes "#abcabc"; its three digits are
-            // repeated.
+            // A four-character value such as "#abc" becomes "#aabbcc"; each digit is doubled.
             if (tmpstyle.Length == 4)
             {
                 string strBA = tmpstyle.Substring(1, 3);
-                newStyle = tmpstyle + strBA;
+                newStyle = "#" + string.Concat(strBA.Select(digit => new string(digit, 2)));
             }
             else if (tmpstyle.Length == 7)
             {
