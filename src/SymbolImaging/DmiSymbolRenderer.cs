@@ -9,8 +9,9 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using SYROZA.SymbolFactory.API;
 
-namespace qxEdOMdXbnpZGyAnmpy
+namespace SymbolImaging
 {
     internal class DmiSymbolRenderer
     {
@@ -27,13 +28,13 @@ namespace qxEdOMdXbnpZGyAnmpy
         private int width;
         private int height;
         private int colorMode;
-        private VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo fillType;
+        private FillColorModeOptions fillType;
         private string colorText;
 
         private string backgroundColor;
         private System.Windows.Media.Color targetColor;
 
-        private List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO> components;
+        private List<SFGroup> components;
         private System.Windows.Media.Matrix matrix;
         private byte[] fileBytes;
 
@@ -42,7 +43,7 @@ namespace qxEdOMdXbnpZGyAnmpy
         private System.Windows.Media.Color transformColor;
         private string transformColorText;//transform color
 
-        internal List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO> previousComponents;
+        internal List<SFGroup> previousComponents;
 
         internal List<System.Windows.Media.SolidColorBrush> activeFillBrushes = new System.Collections.Generic.List<System.Windows.Media.SolidColorBrush>(20);
         internal List<System.Windows.Media.SolidColorBrush> sourceFillBrushes = new System.Collections.Generic.List<System.Windows.Media.SolidColorBrush>(20);
@@ -165,12 +166,12 @@ namespace qxEdOMdXbnpZGyAnmpy
             this.colorMode = value;
         }
 
-        internal VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo GetFillType()
+        internal FillColorModeOptions GetFillType()
         {
             return this.fillType;
         }
 
-        internal void SetFillType(VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo value)
+        internal void SetFillType(FillColorModeOptions value)
         {
             this.fillType = value;
         }
@@ -205,12 +206,12 @@ namespace qxEdOMdXbnpZGyAnmpy
             targetColor = value;
         }
 
-        internal List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO> GetComponents()
+        internal List<SFGroup> GetComponents()
         {
             return this.components;
         }
 
-        internal void SetComponents(List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO> value)
+        internal void SetComponents(List<SFGroup> value)
         {
             this.components = value;
         }
@@ -320,7 +321,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                 SetTargetColor((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(GetColorText()));
 
             if (GetColorMode() >= 0 && GetColorMode() < 4)
-                SetFillType((VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo)GetColorMode());
+                SetFillType((FillColorModeOptions)GetColorMode());
 
             if (!string.IsNullOrEmpty(GetTransformColorText()))
                 SetTransformColor((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(GetTransformColorText()));
@@ -338,19 +339,19 @@ namespace qxEdOMdXbnpZGyAnmpy
 
             SetFileDirectory(file_dir);
             SetFileName(file_name);
-            X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6 dmi_file = new X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6();
-            dmi_file.FJXKURpbOh(GetFilePath());
-            dmi_file.fvZKOUan4M(file_name);
-            dmi_file.CyRKKNvDS8(GetOffset());
-            dmi_file.l50Km1B5RM();
-            QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb header = (QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb)dmi_file.mtRKbOLl3K;
-            SetHeaderText(new string((char[])header.asTD01wno));
-            SetSymbolCount(header.f5gGQCbSW);
-            if (dmi_file.UIoKWfyO2k != null)
+            EnhancedCategory dmi_file = new EnhancedCategory();
+            dmi_file.CategoryPath = GetFilePath();
+            dmi_file.FileName = file_name;
+            dmi_file.ReadCategoryFile(GetOffset());
+            dmi_file.ReadCategoryHeader();
+            CategoryHeaderBase header = dmi_file.EnhancedCategoryFileHeader;
+            SetHeaderText(new string(header.Description));
+            SetSymbolCount(header.Count);
+            if (dmi_file.SymbolsInCategory != null)
             {
-                if (dmi_file.UIoKWfyO2k.Count >= 1)
+                if (dmi_file.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderDmiSymbols(dmi_file.UIoKWfyO2k);
+                    return RenderDmiSymbols(dmi_file.SymbolsInCategory);
                 }
             }
             return null;
@@ -358,18 +359,18 @@ namespace qxEdOMdXbnpZGyAnmpy
 
         internal SYROZA.SymbolFactory.API.ImageData[] LoadDmiBytes()
         {
-            X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6 xml_file = new X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6();
-            xml_file.gleKM0Eyc0(GetFileBytes());
-            xml_file.mysKdrJy4X(GetOffset());
-            xml_file.RtkzHr0xu();
-            QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb header = (QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb)xml_file.mtRKbOLl3K;
-            SetHeaderText(new string((char[])header.asTD01wno));
-            SetSymbolCount(header.f5gGQCbSW);
-            if (xml_file.UIoKWfyO2k != null)
+            EnhancedCategory xml_file = new EnhancedCategory();
+            xml_file.CategoryFileData = GetFileBytes();
+            xml_file.ReadCategoryFileData(GetOffset());
+            xml_file.ReadCategoryHeaderData();
+            CategoryHeaderBase header = xml_file.EnhancedCategoryFileHeader;
+            SetHeaderText(new string(header.Description));
+            SetSymbolCount(header.Count);
+            if (xml_file.SymbolsInCategory != null)
             {
-                if (xml_file.UIoKWfyO2k.Count >= 1)
+                if (xml_file.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderDmiSymbols(xml_file.UIoKWfyO2k);
+                    return RenderDmiSymbols(xml_file.SymbolsInCategory);
                 }
             }
             return null;
@@ -377,17 +378,17 @@ namespace qxEdOMdXbnpZGyAnmpy
 
         internal SYROZA.SymbolFactory.API.ImageData[] LoadVizBytes()
         {
-            SIb0Wa3xYTN1meav8f.IZoWUyl7gY6e5u3weG viz_file = new SIb0Wa3xYTN1meav8f.IZoWUyl7gY6e5u3weG();
-            viz_file.FZijdyOlX(GetFileBytes());
-            viz_file.UfuuMnVCc(GetOffset());
-            QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb header = (QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb)viz_file.a5A70GtIC;
-            SetHeaderText(new string((char[])header.asTD01wno));
-            SetSymbolCount(header.f5gGQCbSW);
-            if (viz_file.IQb9c7Vdk != null)
+            BasicCategory viz_file = new BasicCategory();
+            viz_file.CategoryFileData = GetFileBytes();
+            viz_file.ReadCategoryFileData(GetOffset());
+            CategoryHeaderBase header = viz_file.CategoryFileHeaderBase;
+            SetHeaderText(new string(header.Description));
+            SetSymbolCount(header.Count);
+            if (viz_file.SymbolsInCategory != null)
             {
-                if (viz_file.IQb9c7Vdk.Count >= 1)
+                if (viz_file.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderVizSymbols(viz_file.IQb9c7Vdk);
+                    return RenderVizSymbols(viz_file.SymbolsInCategory);
                 }
             }
             return null;
@@ -405,39 +406,39 @@ namespace qxEdOMdXbnpZGyAnmpy
 
             SetFileDirectory(file_dir);
             SetFileName(file_name);
-            SIb0Wa3xYTN1meav8f.IZoWUyl7gY6e5u3weG viz_file = new SIb0Wa3xYTN1meav8f.IZoWUyl7gY6e5u3weG();
-            viz_file.jr4BcBH8h(GetFilePath());
-            viz_file.xvVyqkH9u(file_name);
-            viz_file.FqkvEbqmC(GetOffset());
-            QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb header = (QcQMIjJO9Ab5SKhu5h.TsBZ4U8ZxjffwPLDCb)viz_file.a5A70GtIC;
-            SetHeaderText(new string((char[])header.asTD01wno));
-            SetSymbolCount(header.f5gGQCbSW);
-            if (viz_file.IQb9c7Vdk != null)
+            BasicCategory viz_file = new BasicCategory();
+            viz_file.CategoryPath = GetFilePath();
+            viz_file.FileName = file_name;
+            viz_file.ReadCategoryFile(GetOffset());
+            CategoryHeaderBase header = viz_file.CategoryFileHeaderBase;
+            SetHeaderText(new string(header.Description));
+            SetSymbolCount(header.Count);
+            if (viz_file.SymbolsInCategory != null)
             {
-                if (viz_file.IQb9c7Vdk.Count >= 1)
+                if (viz_file.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderVizSymbols(viz_file.IQb9c7Vdk);
+                    return RenderVizSymbols(viz_file.SymbolsInCategory);
                 }
             }
             return null;
         }
 
-        private SYROZA.SymbolFactory.API.ImageData[] RenderVizSymbols(ObservableCollection<R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7> symbols)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderVizSymbols(ObservableCollection<SymbolInformationDetails> symbols)
         {
             List<SYROZA.SymbolFactory.API.ImageData> PaImage = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush ibackBrush = System.Windows.Media.Brushes.Transparent;
             MemoryStream ms;
             ms = null;
-            foreach (R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7 symbol in symbols)
+            foreach (SymbolInformationDetails symbol in symbols)
             {
                 SYROZA.SymbolFactory.API.ImageData PaImageInfo;
                 PaImageInfo = new SYROZA.SymbolFactory.API.ImageData();
-                Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.XAML);
+                Viewbox vwTest = CreateViewbox(symbol, CategoryTypeEnum.Basic);
                 if (vwTest == null) continue;
                 vwTest.Height = GetHeight();
                 vwTest.Width = GetWidth();
                 vwTest.Stretch = Stretch.Uniform;
-                vwTest.Tag = symbol.UmfnD9Go8p;
+                vwTest.Tag = symbol.SymbolHandle;
                 vwTest.Measure(new System.Windows.Size(GetWidth(), GetHeight()));
                 vwTest.Arrange(new System.Windows.Rect(0, 0, GetWidth(), GetHeight()));
 
@@ -461,9 +462,9 @@ namespace qxEdOMdXbnpZGyAnmpy
                 vwTest.UpdateLayout();
 
                 System.Drawing.Bitmap bmpLoader = null;
-                if (symbol.IYrnwMY9fA == 5 || symbol.IYrnwMY9fA == 4 || symbol.IYrnwMY9fA == 7)
+                if (symbol.SymbolType == 5 || symbol.SymbolType == 4 || symbol.SymbolType == 7)
                 {
-                    bmpLoader = GetEncodedImageFromByteArray(vwTest, (byte[])symbol.aEynGjfkgo,
+                    bmpLoader = GetEncodedImageFromByteArray(vwTest, symbol.Data,
                         "PNG",
                         new System.Windows.Size((double)vwTest.ActualWidth, (double)vwTest.ActualHeight),
                         ibackBrush, true, out ms);
@@ -506,7 +507,7 @@ namespace qxEdOMdXbnpZGyAnmpy
 
                 PaImageInfo.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(IconImageSource);
                 PaImageInfo.Size = PaImageInfo.SymbolData.Length;
-                PaImageInfo.Description = (string)symbol.reYnlPARhP;
+                PaImageInfo.Description = symbol.SymbolDescription;
                 PaImage.Add(PaImageInfo);
             }
             return PaImage.ToArray();
@@ -773,23 +774,23 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
         }
 
-        private SYROZA.SymbolFactory.API.ImageData[] RenderDmiSymbols(ObservableCollection<R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7> symbols)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderDmiSymbols(ObservableCollection<SymbolInformationDetails> symbols)
         {
             List<SYROZA.SymbolFactory.API.ImageData> PaImage = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush ibackBrush = System.Windows.Media.Brushes.Transparent;
 
             MemoryStream ms;
             ms = null;
-            foreach (R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7 symbol in symbols)
+            foreach (SymbolInformationDetails symbol in symbols)
             {
                 SYROZA.SymbolFactory.API.ImageData PaImageInfo;
                 PaImageInfo = new SYROZA.SymbolFactory.API.ImageData();
-                Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.EncodedBytes);
+                Viewbox vwTest = CreateViewbox(symbol, CategoryTypeEnum.Enhanced);
                 if (vwTest == null) continue;
                 vwTest.Height = GetHeight();
                 vwTest.Width = GetWidth();
                 vwTest.Stretch = Stretch.Uniform;
-                vwTest.Tag = symbol.UmfnD9Go8p;
+                vwTest.Tag = symbol.SymbolHandle;
                 vwTest.Measure(new System.Windows.Size(GetWidth(), GetHeight()));
                 vwTest.Arrange(new System.Windows.Rect(0, 0, GetWidth(), GetHeight()));
 
@@ -803,7 +804,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                     }
                 }
 
-                if (symbol.IYrnwMY9fA != 5 && symbol.IYrnwMY9fA != 4 && symbol.IYrnwMY9fA != 7)
+                if (symbol.SymbolType != 5 && symbol.SymbolType != 4 && symbol.SymbolType != 7)
                 {
                     if (GetComponents() == null || GetComponents().Count == 0)
                     {
@@ -831,9 +832,9 @@ namespace qxEdOMdXbnpZGyAnmpy
                 vwTest.UpdateLayout();
 
                 System.Drawing.Bitmap bmpLoader;
-                if (symbol.IYrnwMY9fA == 5 || symbol.IYrnwMY9fA == 4 || symbol.IYrnwMY9fA == 7)
+                if (symbol.SymbolType == 5 || symbol.SymbolType == 4 || symbol.SymbolType == 7)
                 {
-                    bmpLoader = GetEncodedImageFromByteArray(vwTest, (byte[])symbol.aEynGjfkgo,
+                    bmpLoader = GetEncodedImageFromByteArray(vwTest, symbol.Data,
                         "PNG",
                         new System.Windows.Size((double)vwTest.ActualWidth, (double)vwTest.ActualHeight),
                         ibackBrush, true, out ms);
@@ -852,7 +853,7 @@ namespace qxEdOMdXbnpZGyAnmpy
 
                 PaImageInfo.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(IconImageSource);
                 PaImageInfo.Size = PaImageInfo.SymbolData.Length;
-                PaImageInfo.Description = (string)symbol.reYnlPARhP;
+                PaImageInfo.Description = symbol.SymbolDescription;
                 PaImage.Add(PaImageInfo);
             }
             return PaImage.ToArray();
@@ -938,17 +939,17 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
         }
 
-        private Viewbox CreateViewbox(R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7 symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ enType, bool IsNeedThumbnail = false)
+        private Viewbox CreateViewbox(SymbolInformationDetails symbol, CategoryTypeEnum enType, bool IsNeedThumbnail = false)
         {
             try
             {
-                int symbolType = symbol.IYrnwMY9fA;
+                int symbolType = symbol.SymbolType;
                 if (symbolType == 5 || symbolType == 7 || symbolType == 4)
                 {
                     System.Windows.Controls.Image ImageObject = null;
                     try
                     {
-                        ImageObject = NetToolKit.NetMisc.GetImageFromBytes((byte[])symbol.aEynGjfkgo);
+                        ImageObject = NetToolKit.NetMisc.GetImageFromBytes(symbol.Data);
                     }
                     catch (Exception)
                     {
@@ -967,17 +968,17 @@ namespace qxEdOMdXbnpZGyAnmpy
                     return vwTest;
                 }
 
-                if (enType == rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.EncodedBytes)
+                if (enType == CategoryTypeEnum.Enhanced)
                 {
                     lock (this)
                     {
-                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])symbol.aEynGjfkgo));
+                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString(symbol.Data));
                     }
                 }
 
-                if (enType == rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.XAML)
+                if (enType == CategoryTypeEnum.Basic)
                 {
-                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])symbol.aEynGjfkgo));
+                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString(symbol.Data));
                 }
             }
             catch (Exception ex1)
@@ -993,7 +994,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             if (!(wElement is Viewbox))
                 return;
 
-            previousComponents = GetComponents() == null ? null : new List<xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO>(GetComponents());
+            previousComponents = GetComponents() == null ? null : new List<SFGroup>(GetComponents());
 
             if (GetComponents() != null)
             {
@@ -1003,7 +1004,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             if (((Viewbox)wElement).Child is Canvas)
             {
                 Canvas canvas = (Canvas)((Viewbox)wElement).Child;
-                SetComponents(xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO.lEcKq94tlQ(canvas));
+                SetComponents(SFGroup.CreateGroups(canvas));
             }
         }
 
@@ -1012,27 +1013,27 @@ namespace qxEdOMdXbnpZGyAnmpy
             if (GetComponents() == null)
                 return;
 
-            xceXUfKFV83ucdv0iPX.VpEEhRKEatVBXwDq9DO availableNode;
+            SFGroup availableNode;
             int i = 0;
             while (i < GetComponents().Count)
             {
                 availableNode = GetComponents()[i];
-                availableNode.X6oKBpKQPu();
+                availableNode.AddBorderToGroup();
                 i++;
             }
         }
 
-        internal void ApplyFillColor(System.Windows.Media.Color fc, VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo changeFillType)
+        internal void ApplyFillColor(System.Windows.Media.Color fc, FillColorModeOptions changeFillType)
         {
             string compositeCode;
             if (GetComponents() == null)
                 return;
 
-            if (changeFillType == VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo.Solid)
+            if (changeFillType == FillColorModeOptions.Solid)
                 compositeCode = "Solid";
-            else if (changeFillType == VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo.Shaded)
+            else if (changeFillType == FillColorModeOptions.Shaded)
                 compositeCode = "Shaded";
-            else if (changeFillType != default(VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo))
+            else if (changeFillType != default(FillColorModeOptions))
                 compositeCode = "Hollow";
             else
                 compositeCode = "Original";
@@ -1040,8 +1041,8 @@ namespace qxEdOMdXbnpZGyAnmpy
             int nCount = 0;
             while (nCount < GetComponents().Count)
             {
-                Canvas parentVector = (Canvas)GetComponents()[nCount].PLKK75wXM9();
-                GetComponents()[nCount].IC7KciYGLB(fc, changeFillType);
+                Canvas parentVector = (Canvas)GetComponents()[nCount].GroupRoot;
+                GetComponents()[nCount].ChangeGroupColor(fc, changeFillType);
 
                 string tagData = "#00000000," + fc.ToString() + "," + compositeCode + ",0,None";
                 parentVector.Tag = tagData;
@@ -1050,7 +1051,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
         }
 
-        internal void ApplyTransformColor(System.Windows.Media.Color fc, VSCchPKiXVQGtUT7OOX.RlXCcrKurTcZOv7j7oo changeFillType)
+        internal void ApplyTransformColor(System.Windows.Media.Color fc, FillColorModeOptions changeFillType)
         {
             int nCount;
             if (GetComponents() == null)
@@ -1058,9 +1059,9 @@ namespace qxEdOMdXbnpZGyAnmpy
 
             for (nCount = 0; nCount < GetComponents().Count; nCount++)
             {
-                _ = (Canvas)GetComponents()[nCount].PLKK75wXM9();
+                _ = (Canvas)GetComponents()[nCount].GroupRoot;
 
-                GetComponents()[nCount].EP9KyIWJXy(fc, changeFillType);
+                GetComponents()[nCount].ChangeGroupStrokeColor(fc, changeFillType);
             }
         }
 
@@ -1071,21 +1072,21 @@ namespace qxEdOMdXbnpZGyAnmpy
 
             index = 0;
             wsFile = new SYROZA.SymbolFactory.API.ImageData();
-            X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6 xml_file = new X5Fpma4sDSJpeV7ZJ0.MwDNe4gcli3BxH7Ku6();
-            xml_file.gleKM0Eyc0(GetFileBytes());
-            xml_file.FpSKnaRts3();
-            if (xml_file.UIoKWfyO2k != null)
+            EnhancedCategory xml_file = new EnhancedCategory();
+            xml_file.CategoryFileData = GetFileBytes();
+            xml_file.ReadSymbolData();
+            if (xml_file.SymbolsInCategory != null)
             {
-                if (xml_file.UIoKWfyO2k.Count >= 1)
+                if (xml_file.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderSymbol(xml_file.UIoKWfyO2k[0], IsNeedThumbnail, ref index);
+                    return RenderSymbol(xml_file.SymbolsInCategory[0], IsNeedThumbnail, ref index);
                 }
             }
 
             return wsFile;
         }
 
-        private SYROZA.SymbolFactory.API.ImageData RenderSymbol(R87WFZnb2JY2uPAcJ3Q.dAmLcvnW4LZML8yrDJ7 symbol, bool IsNeedThumbnail, ref int index)
+        private SYROZA.SymbolFactory.API.ImageData RenderSymbol(SymbolInformationDetails symbol, bool IsNeedThumbnail, ref int index)
         {
             System.Drawing.Bitmap oBitmap;
             System.Windows.Media.Brush backBrush;
@@ -1094,7 +1095,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             MemoryStream ms = null;
             SYROZA.SymbolFactory.API.ImageData ImageTagData;
             ImageTagData = new SYROZA.SymbolFactory.API.ImageData();
-            Viewbox vwTest = CreateViewbox(symbol, rF0oLmKGjvUcrG1LRlc.zpxBVlKDN4JSNkx0ZwJ.EncodedBytes, IsNeedThumbnail);
+            Viewbox vwTest = CreateViewbox(symbol, CategoryTypeEnum.Enhanced, IsNeedThumbnail);
             if (vwTest == null)
             {
                 index = -100;
@@ -1137,7 +1138,7 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
             vwTest.UseLayoutRounding = true;
             vwTest.Stretch = System.Windows.Media.Stretch.Uniform;
-            vwTest.Tag = symbol.UmfnD9Go8p;
+            vwTest.Tag = symbol.SymbolHandle;
 
             BindComponents(vwTest);
 
@@ -1163,7 +1164,7 @@ namespace qxEdOMdXbnpZGyAnmpy
                 }
             }
 
-            if (symbol.IYrnwMY9fA != 5 && symbol.IYrnwMY9fA != 4 && symbol.IYrnwMY9fA != 7)
+            if (symbol.SymbolType != 5 && symbol.SymbolType != 4 && symbol.SymbolType != 7)
             {
                 if (GetComponents() == null || GetComponents().Count == 0)
                 {
@@ -1198,9 +1199,9 @@ namespace qxEdOMdXbnpZGyAnmpy
             }
 
             vwTest.UpdateLayout();
-            if (symbol.IYrnwMY9fA == 5 || symbol.IYrnwMY9fA == 4 || symbol.IYrnwMY9fA == 7)
+            if (symbol.SymbolType == 5 || symbol.SymbolType == 4 || symbol.SymbolType == 7)
             {
-                oBitmap = GetEncodedImageFromByteArray(vwTest, (byte[])symbol.aEynGjfkgo,
+                oBitmap = GetEncodedImageFromByteArray(vwTest, symbol.Data,
                     "PNG",
                     new System.Windows.Size((double)vwTest.Width, (double)vwTest.Height),
                     backBrush, true, out ms);
@@ -1219,7 +1220,7 @@ namespace qxEdOMdXbnpZGyAnmpy
 
             ImageTagData.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(IconImageSource);
             ImageTagData.Size = ImageTagData.SymbolData.Length;
-            ImageTagData.Description = (string)symbol.reYnlPARhP;
+            ImageTagData.Description = symbol.SymbolDescription;
             return ImageTagData;
         }
 
