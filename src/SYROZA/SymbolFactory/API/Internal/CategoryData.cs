@@ -1,8 +1,4 @@
 using SYROZA.SymbolFactory.API;
-using X5Fpma4sDSJpeV7ZJ0;
-using QcQMIjJO9Ab5SKhu5h;
-using tkn5d8wdXY2lA8Pt9q;
-using SIb0Wa3xYTN1meav8f;
 
 namespace SYROZA.SymbolFactory.API.Internal;
 
@@ -13,47 +9,47 @@ internal class CategoryData
     /// </summary>
     private byte[] data;
 
-    private bool flag;
+    private bool isEnhanced;
 
     internal byte[] GetData()
     {
         return data;
     }
 
-    internal void SetData(byte[] d)
+    internal void SetData(byte[] value)
     {
-        data = d;
+        data = value;
     }
 
-    internal bool GetFlag()
+    internal bool GetIsEnhanced()
     {
-        return flag;
+        return isEnhanced;
     }
 
-    internal void SetFlag(bool d)
+    internal void SetIsEnhanced(bool value)
     {
-        flag = d;
+        isEnhanced = value;
     }
 
-    internal CategoryData(byte[] d, bool l)
+    internal CategoryData(byte[] categoryFileData, bool isEnhanced)
     {
-        SetFlag(l);
-        SetData(d);
+        SetIsEnhanced(isEnhanced);
+        SetData(categoryFileData);
     }
 
-    internal CategoryInformation ReadCategoryInformation()
+    internal CategoryInformation ReadEnhancedCategoryInformation()
     {
         CategoryInformation result = default(CategoryInformation);
-        MwDNe4gcli3BxH7Ku6 reader = new MwDNe4gcli3BxH7Ku6();
-        reader.gleKM0Eyc0(GetData());
-        reader.RtkzHr0xu();
+        EnhancedCategory reader = new EnhancedCategory();
+        reader.CategoryFileData = GetData();
+        reader.ReadCategoryHeaderData();
         // Description stays null when the count is below 1, yet count and type are still copied.
-        if (((TsBZ4U8ZxjffwPLDCb)reader.mtRKbOLl3K).f5gGQCbSW >= 1)
+        if (reader.EnhancedCategoryFileHeader.Count >= 1)
         {
-            result.Description = new string(((TsBZ4U8ZxjffwPLDCb)reader.mtRKbOLl3K).asTD01wno);
+            result.Description = new string(reader.EnhancedCategoryFileHeader.Description);
         }
-        result.SymbolCount = ((TsBZ4U8ZxjffwPLDCb)reader.mtRKbOLl3K).f5gGQCbSW;
-        result.CategoryType = ((kArCXKssMJbAq60SI2)reader.mtRKbOLl3K).Tm5TvWdQY;
+        result.SymbolCount = reader.EnhancedCategoryFileHeader.Count;
+        result.CategoryType = reader.EnhancedCategoryFileHeader.CategoryType;
         return result;
     }
 
@@ -61,17 +57,17 @@ internal class CategoryData
     /// With a count below 1, every field keeps its default: null description, zero count and zero
     /// type.
     /// </summary>
-    internal CategoryInformation ReadAlternateCategoryInformation()
+    internal CategoryInformation ReadBasicCategoryInformation()
     {
-        IZoWUyl7gY6e5u3weG reader;
+        BasicCategory reader;
         CategoryInformation result = default(CategoryInformation);
-        reader = new IZoWUyl7gY6e5u3weG();
-        reader.FZijdyOlX(GetData());
-        reader.gbciSvNgx();
-        if (((TsBZ4U8ZxjffwPLDCb)reader.a5A70GtIC).f5gGQCbSW >= 1)
+        reader = new BasicCategory();
+        reader.CategoryFileData = GetData();
+        reader.ReadCategoryHeaderData();
+        if (reader.CategoryFileHeaderBase.Count >= 1)
         {
-            result.Description = new string(((TsBZ4U8ZxjffwPLDCb)reader.a5A70GtIC).asTD01wno);
-            result.SymbolCount = ((TsBZ4U8ZxjffwPLDCb)reader.a5A70GtIC).f5gGQCbSW;
+            result.Description = new string(reader.CategoryFileHeaderBase.Description);
+            result.SymbolCount = reader.CategoryFileHeaderBase.Count;
             // This format always reports category type 4, and only when the count is at least 1.
             result.CategoryType = 4;
         }
