@@ -19,11 +19,11 @@ namespace SymbolImaging
         private string m_imageFilePath;
         private string m_fileName;
         private string m_fileExtension;
-        private string m_payloadText;
+        private string m_categoryDescription;
         private int m_borderThickness;
         private bool m_isVisible;
-        private long m_timestamp;
-        private int m_index;
+        private long m_symbolHandle;
+        private int m_symbolCount;
         private int m_width;
         private int m_height;
         private int m_shadeLevel;
@@ -99,18 +99,18 @@ namespace SymbolImaging
         }
 
         /// <summary>
-        /// Gets/Sets the text read from the loaded document
+        /// Gets/Sets the description read from the category header
         /// </summary>
-        internal string PayloadText
+        internal string CategoryDescription
         {
             get
             {
-                return m_payloadText;
+                return m_categoryDescription;
             }
 
             set
             {
-                m_payloadText = value;
+                m_categoryDescription = value;
             }
         }
 
@@ -151,34 +151,34 @@ namespace SymbolImaging
         }
 
         /// <summary>
-        /// Gets/Sets the timestamp value
+        /// Gets/Sets the handle of the symbol to read, or 0 for every symbol
         /// </summary>
-        internal long Timestamp
+        internal long SymbolHandle
         {
             get
             {
-                return m_timestamp;
+                return m_symbolHandle;
             }
 
             set
             {
-                m_timestamp = value;
+                m_symbolHandle = value;
             }
         }
 
         /// <summary>
-        /// Gets/Sets the index value
+        /// Gets/Sets the symbol count read from the category header
         /// </summary>
-        internal int Index
+        internal int SymbolCount
         {
             get
             {
-                return m_index;
+                return m_symbolCount;
             }
 
             set
             {
-                m_index = value;
+                m_symbolCount = value;
             }
         }
 
@@ -392,7 +392,7 @@ namespace SymbolImaging
             _border = new Border();
         }
 
-        internal SymbolShape(string filePath, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long timestamp, int width, int height)
+        internal SymbolShape(string filePath, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long symbolHandle, int width, int height)
         {
             Resolution = 200;
             FillBrushes = new List<SolidColorBrush>(20);
@@ -403,7 +403,7 @@ namespace SymbolImaging
             ImageFilePath = filePath;
             BorderThickness = borderThickness;
             IsVisible = isVisible;
-            Timestamp = timestamp;
+            SymbolHandle = symbolHandle;
             Width = width;
             Height = height;
             PrimaryColorText = primaryColor;
@@ -412,7 +412,7 @@ namespace SymbolImaging
             ApplyColorSettings();
         }
 
-        internal SymbolShape(byte[] d, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long timestamp, int width, int height)
+        internal SymbolShape(byte[] data, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long symbolHandle, int width, int height)
         {
             Resolution = 200;
             FillBrushes = new List<SolidColorBrush>(20);
@@ -420,10 +420,10 @@ namespace SymbolImaging
             StrokeBrushes = new List<SolidColorBrush>(20);
             ChildStrokeBrushes = new List<SolidColorBrush>(20);
             _border = new Border();
-            ImageBytes = d;
+            ImageBytes = data;
             BorderThickness = borderThickness;
             IsVisible = isVisible;
-            Timestamp = timestamp;
+            SymbolHandle = symbolHandle;
             Width = width;
             Height = height;
             PrimaryColorText = primaryColor;
@@ -432,7 +432,7 @@ namespace SymbolImaging
             ApplyColorSettings();
         }
 
-        internal SymbolShape(byte[] d, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long timestamp, int width, int height, string secondaryColor)
+        internal SymbolShape(byte[] data, string primaryColor, int shadeLevel, string backgroundColor, int borderThickness, bool isVisible, long symbolHandle, int width, int height, string secondaryColor)
         {
             Resolution = 200;
             FillBrushes = new List<SolidColorBrush>(20);
@@ -440,10 +440,10 @@ namespace SymbolImaging
             StrokeBrushes = new List<SolidColorBrush>(20);
             ChildStrokeBrushes = new List<SolidColorBrush>(20);
             _border = new Border();
-            ImageBytes = d;
+            ImageBytes = data;
             BorderThickness = borderThickness;
             IsVisible = isVisible;
-            Timestamp = timestamp;
+            SymbolHandle = symbolHandle;
             Width = width;
             Height = height;
             PrimaryColorText = primaryColor;
@@ -500,9 +500,9 @@ namespace SymbolImaging
         #region "GetElements"
 
         /// <summary>
-        /// Loads the symbol document from the image file path and renders its items.
+        /// Loads the enhanced category from the image file path and renders its items.
         /// </summary>
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadDocumentFromFile()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadEnhancedCategoryFromFile()
         {
             string dir = string.Empty;
             string filename = string.Empty;
@@ -511,57 +511,57 @@ namespace SymbolImaging
             NetToolKit.NetFile.SplitPath(ImageFilePath, ref dir, ref filename, ref extension, ref fullpath);
             FileName = filename;
             FileExtension = extension;
-            var document = new EnhancedCategory();
-            document.CategoryPath = ImageFilePath;
-            document.FileName = extension;
-            document.ReadCategoryFile(Timestamp);
-            document.ReadCategoryHeader();
-            PayloadText = new string((char[])((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Description);
-            Index = ((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Count;
-            if (document.SymbolsInCategory == null) return null;
-            if (document.SymbolsInCategory.Count < 1) return null;
-            return RenderDocumentItems(document.SymbolsInCategory);
+            var category = new EnhancedCategory();
+            category.CategoryPath = ImageFilePath;
+            category.FileName = extension;
+            category.ReadCategoryFile(SymbolHandle);
+            category.ReadCategoryHeader();
+            CategoryDescription = new string(category.EnhancedCategoryFileHeader.Description);
+            SymbolCount = category.EnhancedCategoryFileHeader.Count;
+            if (category.SymbolsInCategory == null) return null;
+            if (category.SymbolsInCategory.Count < 1) return null;
+            return RenderEnhancedSymbols(category.SymbolsInCategory);
         }
 
         /// <summary>
-        /// Loads the symbol document from the image bytes and renders its items.
+        /// Loads the enhanced category from the image bytes and renders its items.
         /// </summary>
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadDocumentFromBytes()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadEnhancedCategoryFromBytes()
         {
-            var document = new EnhancedCategory();
-            document.CategoryFileData = ImageBytes;
-            document.ReadCategoryFileData(Timestamp);
-            document.ReadCategoryHeaderData();
-            PayloadText = new string((char[])((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Description);
-            Index = ((CategoryHeaderBase)document.EnhancedCategoryFileHeader).Count;
-            if (document.SymbolsInCategory != null && document.SymbolsInCategory.Count >= 1)
+            var category = new EnhancedCategory();
+            category.CategoryFileData = ImageBytes;
+            category.ReadCategoryFileData(SymbolHandle);
+            category.ReadCategoryHeaderData();
+            CategoryDescription = new string(category.EnhancedCategoryFileHeader.Description);
+            SymbolCount = category.EnhancedCategoryFileHeader.Count;
+            if (category.SymbolsInCategory != null && category.SymbolsInCategory.Count >= 1)
             {
-                return RenderDocumentItems(document.SymbolsInCategory);
+                return RenderEnhancedSymbols(category.SymbolsInCategory);
             }
             return null;
         }
 
         /// <summary>
-        /// Loads the symbol group from the image bytes and renders its items.
+        /// Loads the basic category from the image bytes and renders its items.
         /// </summary>
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadGroupFromBytes()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadBasicCategoryFromBytes()
         {
-            var group = new BasicCategory();
-            group.CategoryFileData = ImageBytes;
-            group.ReadCategoryFileData(Timestamp);
-            PayloadText = new string((char[])((CategoryHeaderBase)group.CategoryFileHeaderBase).Description);
-            Index = ((CategoryHeaderBase)group.CategoryFileHeaderBase).Count;
-            if (group.SymbolsInCategory != null && group.SymbolsInCategory.Count >= 1)
+            var category = new BasicCategory();
+            category.CategoryFileData = ImageBytes;
+            category.ReadCategoryFileData(SymbolHandle);
+            CategoryDescription = new string(category.CategoryFileHeaderBase.Description);
+            SymbolCount = category.CategoryFileHeaderBase.Count;
+            if (category.SymbolsInCategory != null && category.SymbolsInCategory.Count >= 1)
             {
-                return RenderGroupItems(group.SymbolsInCategory);
+                return RenderBasicSymbols(category.SymbolsInCategory);
             }
             return null;
         }
 
         /// <summary>
-        /// Loads the symbol group from the image file path and renders its items.
+        /// Loads the basic category from the image file path and renders its items.
         /// </summary>
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadGroupFromFile()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadBasicCategoryFromFile()
         {
             string dir = string.Empty;
             string filename = string.Empty;
@@ -570,23 +570,23 @@ namespace SymbolImaging
             NetToolKit.NetFile.SplitPath(ImageFilePath, ref dir, ref filename, ref extension, ref fullpath);
             FileName = filename;
             FileExtension = extension;
-            var group = new BasicCategory();
-            group.CategoryPath = ImageFilePath;
-            group.FileName = extension;
-            group.ReadCategoryFile(Timestamp);
-            PayloadText = new string((char[])((CategoryHeaderBase)group.CategoryFileHeaderBase).Description);
-            Index = ((CategoryHeaderBase)group.CategoryFileHeaderBase).Count;
-            if (group.SymbolsInCategory != null && group.SymbolsInCategory.Count >= 1)
+            var category = new BasicCategory();
+            category.CategoryPath = ImageFilePath;
+            category.FileName = extension;
+            category.ReadCategoryFile(SymbolHandle);
+            CategoryDescription = new string(category.CategoryFileHeaderBase.Description);
+            SymbolCount = category.CategoryFileHeaderBase.Count;
+            if (category.SymbolsInCategory != null && category.SymbolsInCategory.Count >= 1)
             {
-                return RenderGroupItems(group.SymbolsInCategory);
+                return RenderBasicSymbols(category.SymbolsInCategory);
             }
             return null;
         }
 
         /// <summary>
-        /// Renders every item of a symbol group into PNG image data.
+        /// Renders every symbol of a basic category into PNG image data.
         /// </summary>
-        private SYROZA.SymbolFactory.API.ImageData[] RenderGroupItems(ObservableCollection<SymbolInformationDetails> items)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderBasicSymbols(ObservableCollection<SymbolInformationDetails> items)
         {
             var images = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush backgroundcolor = Brushes.Transparent;
@@ -594,7 +594,7 @@ namespace SymbolImaging
             foreach (SymbolInformationDetails item in items)
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-                Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)1, false);
+                Viewbox viewbox = CreateViewbox(item, CategoryTypeEnum.Basic, false);
                 if (viewbox == null) continue;
                 viewbox.Height = Height;
                 viewbox.Width = Width;
@@ -617,7 +617,7 @@ namespace SymbolImaging
                 System.Drawing.Bitmap encodedImage = null;
                 if (item.SymbolType == 5 || item.SymbolType == 4 || item.SymbolType == 7)
                 {
-                    encodedImage = RenderBitmap(viewbox, (byte[])item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
+                    encodedImage = RenderBitmap(viewbox, item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
                 else if (viewbox.ActualWidth <= 2 && viewbox.ActualHeight > 2)
                 {
@@ -640,16 +640,16 @@ namespace SymbolImaging
                 image.Source = src;
                 imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
                 imgElem.Size = imgElem.SymbolData.Length;
-                imgElem.Description = (string)item.SymbolDescription;
+                imgElem.Description = item.SymbolDescription;
                 images.Add(imgElem);
             }
             return images.ToArray();
         }
 
         /// <summary>
-        /// Renders every item of a symbol document into PNG image data.
+        /// Renders every symbol of an enhanced category into PNG image data.
         /// </summary>
-        private SYROZA.SymbolFactory.API.ImageData[] RenderDocumentItems(ObservableCollection<SymbolInformationDetails> items)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderEnhancedSymbols(ObservableCollection<SymbolInformationDetails> items)
         {
             var images = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush backgroundcolor = Brushes.Transparent;
@@ -657,7 +657,7 @@ namespace SymbolImaging
             foreach (SymbolInformationDetails item in items)
             {
                 var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-                Viewbox viewbox = CreateViewbox(item, (CategoryTypeEnum)0, false);
+                Viewbox viewbox = CreateViewbox(item, CategoryTypeEnum.Enhanced, false);
                 if (viewbox == null) continue;
                 viewbox.Height = Height;
                 viewbox.Width = Width;
@@ -689,7 +689,7 @@ namespace SymbolImaging
                 System.Drawing.Bitmap encodedImage;
                 if (item.SymbolType == 5 || item.SymbolType == 4 || item.SymbolType == 7)
                 {
-                    encodedImage = RenderBitmap(viewbox, (byte[])item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
+                    encodedImage = RenderBitmap(viewbox, item.Data, "PNG", new Size(viewbox.ActualWidth, viewbox.ActualHeight), backgroundcolor, true, out stream, 0, 0);
                 }
                 else
                 {
@@ -700,7 +700,7 @@ namespace SymbolImaging
                 image.Source = src;
                 imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
                 imgElem.Size = imgElem.SymbolData.Length;
-                imgElem.Description = (string)item.SymbolDescription;
+                imgElem.Description = item.SymbolDescription;
                 images.Add(imgElem);
             }
             return images.ToArray();
@@ -749,7 +749,7 @@ namespace SymbolImaging
         /// </summary>
         internal void CollectFillBrushes(Canvas cp, List<SolidColorBrush> d, bool clear)
         {
-            if ((object)cp == null) return;
+            if (cp == null) return;
             d.Clear();
             if (cp.Children != null)
             {
@@ -810,7 +810,7 @@ namespace SymbolImaging
         /// </summary>
         internal void CollectStrokeBrushes(Canvas cp, List<SolidColorBrush> d, bool clear)
         {
-            if ((object)cp == null) return;
+            if (cp == null) return;
             d.Clear();
             if (cp.Children != null)
             {
@@ -928,7 +928,7 @@ namespace SymbolImaging
         /// </summary>
         private System.Drawing.Bitmap RenderBitmap(Visual visual, byte[] imageBytes, string format, Size size, Brush background, bool highQuality, out MemoryStream stream, int offsetX = 0, int offsetY = 0)
         {
-            if ((object)visual == null || string.IsNullOrEmpty(format) || Size.Empty == size)
+            if (visual == null || string.IsNullOrEmpty(format) || Size.Empty == size)
             {
                 stream = null;
                 return null;
@@ -1022,7 +1022,7 @@ namespace SymbolImaging
                     System.Windows.Controls.Image image = null;
                     try
                     {
-                        image = NetToolKit.NetMisc.GetImageFromBytes((byte[])item.Data);
+                        image = NetToolKit.NetMisc.GetImageFromBytes(item.Data);
                     }
                     catch (Exception)
                     {
@@ -1037,16 +1037,16 @@ namespace SymbolImaging
                     }
                     return viewbox;
                 }
-                if ((int)kind == 0)
+                if (kind == CategoryTypeEnum.Enhanced)
                 {
                     lock (this)
                     {
-                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.Data));
+                        return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString(item.Data));
                     }
                 }
-                if ((int)kind == 1)
+                if (kind == CategoryTypeEnum.Basic)
                 {
-                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString((byte[])item.Data));
+                    return NetToolKit.NetMisc.GetViewbox(NetToolKit.NetString.ByteArrayToString(item.Data));
                 }
             }
             catch (Exception ex)
@@ -1097,22 +1097,22 @@ namespace SymbolImaging
         /// <summary>
         /// Applies the color and fill style to every layer and tags its canvas.
         /// </summary>
-        internal void TagLayersWithShading(Color colorToApply, FillColorModeOptions hr)
+        internal void TagLayersWithShading(Color colorToApply, FillColorModeOptions fillMode)
         {
             if (Layers == null)
             {
                 return;
             }
             string hatchstyle;
-            if (hr == FillColorModeOptions.Solid)
+            if (fillMode == FillColorModeOptions.Solid)
             {
                 hatchstyle = "Solid";
             }
-            else if (hr == FillColorModeOptions.Shaded)
+            else if (fillMode == FillColorModeOptions.Shaded)
             {
                 hatchstyle = "Shaded";
             }
-            else if (hr == 0)
+            else if (fillMode == FillColorModeOptions.Original)
             {
                 hatchstyle = "Original";
             }
@@ -1123,15 +1123,15 @@ namespace SymbolImaging
             for (int i = 0; i < Layers.Count; i++)
             {
                 var canvas = (Canvas)(Layers[i].GroupRoot);
-                Layers[i].ChangeGroupColor(colorToApply, hr);
-                ((FrameworkElement)(canvas)).Tag = "#00000000," + colorToApply.ToString() + "," + hatchstyle + ",0,None";
+                Layers[i].ChangeGroupColor(colorToApply, fillMode);
+                canvas.Tag = "#00000000," + colorToApply.ToString() + "," + hatchstyle + ",0,None";
             }
         }
 
         /// <summary>
         /// Applies the color and fill style to every layer.
         /// </summary>
-        internal void ApplyLayerShading(Color colorToApply, FillColorModeOptions hr)
+        internal void ApplyLayerShading(Color colorToApply, FillColorModeOptions fillMode)
         {
             if (Layers == null)
             {
@@ -1139,7 +1139,7 @@ namespace SymbolImaging
             }
             for (int i = 0; i < Layers.Count; i++)
             {
-                Layers[i].ChangeGroupStrokeColor(colorToApply, hr);
+                Layers[i].ChangeGroupStrokeColor(colorToApply, fillMode);
             }
         }
 
@@ -1148,18 +1148,18 @@ namespace SymbolImaging
         #region "CanvasColor"
 
         /// <summary>
-        /// Renders the first item of the symbol document held in the image bytes.
+        /// Renders the first symbol of the enhanced category held in the image bytes.
         /// </summary>
         internal SYROZA.SymbolFactory.API.ImageData GetSymbolImage(string name, bool fixedSize)
         {
             int offset = 0;
             SYROZA.SymbolFactory.API.ImageData img = default(SYROZA.SymbolFactory.API.ImageData);
-            var document = new EnhancedCategory();
-            document.CategoryFileData = ImageBytes;
-            document.ReadSymbolData();
-            if (document.SymbolsInCategory != null && document.SymbolsInCategory.Count >= 1)
+            var category = new EnhancedCategory();
+            category.CategoryFileData = ImageBytes;
+            category.ReadSymbolData();
+            if (category.SymbolsInCategory != null && category.SymbolsInCategory.Count >= 1)
             {
-                return RenderSymbol(document.SymbolsInCategory[0], fixedSize, ref offset);
+                return RenderSymbol(category.SymbolsInCategory[0], fixedSize, ref offset);
             }
             return img;
         }
@@ -1172,7 +1172,7 @@ namespace SymbolImaging
             Brush backgroundcolor = Brushes.Transparent;
             MemoryStream stream = null;
             var imgElem = default(SYROZA.SymbolFactory.API.ImageData);
-            Viewbox viewbox = CreateViewbox(element, (CategoryTypeEnum)0, fixedSize);
+            Viewbox viewbox = CreateViewbox(element, CategoryTypeEnum.Enhanced, fixedSize);
             if (viewbox == null)
             {
                 offset = -100;
@@ -1243,7 +1243,7 @@ namespace SymbolImaging
             System.Drawing.Bitmap encodedImage;
             if (isBitmap)
             {
-                encodedImage = RenderBitmap(viewbox, (byte[])element.Data, "PNG",
+                encodedImage = RenderBitmap(viewbox, element.Data, "PNG",
                     new Size(viewbox.Width, viewbox.Height),
                     backgroundcolor, true, out stream, 0, 0);
             }
@@ -1259,7 +1259,7 @@ namespace SymbolImaging
             image.Source = src;
             imgElem.SymbolData = NetToolKit.NetMisc.getImageBytesFromImage(image);
             imgElem.Size = imgElem.SymbolData.Length;
-            imgElem.Description = (string)element.SymbolDescription;
+            imgElem.Description = element.SymbolDescription;
             return imgElem;
         }
 

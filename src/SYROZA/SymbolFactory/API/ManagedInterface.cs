@@ -20,14 +20,14 @@ namespace SYROZA.SymbolFactory.API
         public int GetsymbolFromFile(string categoryFilePath, string fillColor, int fillColorMode, string backgroundColor, ref ImageData[] imageData, [MarshalAs(UnmanagedType.BStr)] ref string categoryDescription, ref int symbolCount, int imageFormat, bool isEnhanced, long symbolID, int width, int height)
         {
             SymbolShape symbolShape = new SymbolShape(categoryFilePath, fillColor, fillColorMode, backgroundColor, 0, true, symbolID, width, height);
-            ImageData[] images = isEnhanced ? symbolShape.LoadDocumentFromFile() : symbolShape.LoadGroupFromFile();
+            ImageData[] images = isEnhanced ? symbolShape.LoadEnhancedCategoryFromFile() : symbolShape.LoadBasicCategoryFromFile();
             return ReturnImages(symbolShape, images, ref imageData, ref categoryDescription, ref symbolCount, imageFormat);
         }
 
         public int Getsymbol(string categoryFileData, string fillColor, int fillColorMode, string backgroundColor, ref ImageData[] imageData, [MarshalAs(UnmanagedType.BStr)] ref string categoryDescription, ref int symbolCount, int imageFormat, bool isEnhanced, long symbolID, int width, int height)
         {
             SymbolShape symbolShape = new SymbolShape(NetString.StringToByteArray(categoryFileData), fillColor, fillColorMode, backgroundColor, 0, true, symbolID, width, height);
-            ImageData[] images = isEnhanced ? symbolShape.LoadDocumentFromBytes() : symbolShape.LoadGroupFromBytes();
+            ImageData[] images = isEnhanced ? symbolShape.LoadEnhancedCategoryFromBytes() : symbolShape.LoadBasicCategoryFromBytes();
             return ReturnImages(symbolShape, images, ref imageData, ref categoryDescription, ref symbolCount, imageFormat);
         }
 
@@ -81,8 +81,8 @@ namespace SYROZA.SymbolFactory.API
         /// </summary>
         private static int ReturnImages(SymbolShape symbolShape, ImageData[] images, ref ImageData[] imageData, ref string categoryDescription, ref int symbolCount, int imageFormat)
         {
-            categoryDescription = symbolShape.PayloadText;
-            symbolCount = symbolShape.Index;
+            categoryDescription = symbolShape.CategoryDescription;
+            symbolCount = symbolShape.SymbolCount;
             imageData = images;
             if (images == null)
                 return (int)ReturnValue.Fail;
