@@ -20,10 +20,10 @@ namespace SymbolImaging
         private string filePath;
         private string fileDirectory;
         private string fileName;
-        private string headerText;
+        private string categoryDescription;
         private int symbolId;
         private bool flag;
-        private long offset;
+        private long symbolHandle;
         private int symbolCount;
         private int width;
         private int height;
@@ -86,14 +86,14 @@ namespace SymbolImaging
             this.fileName = value;
         }
 
-        internal string GetHeaderText()
+        internal string GetCategoryDescription()
         {
-            return this.headerText;
+            return this.categoryDescription;
         }
 
-        internal void SetHeaderText(string value)
+        internal void SetCategoryDescription(string value)
         {
-            this.headerText = value;
+            this.categoryDescription = value;
         }
 
         internal int GetSymbolId()
@@ -116,14 +116,14 @@ namespace SymbolImaging
             this.flag = value;
         }
 
-        internal long GetOffset()
+        internal long GetSymbolHandle()
         {
-            return this.offset;
+            return this.symbolHandle;
         }
 
-        internal void SetOffset(long value)
+        internal void SetSymbolHandle(long value)
         {
-            this.offset = value;
+            this.symbolHandle = value;
         }
 
         internal int GetSymbolCount()
@@ -260,7 +260,7 @@ namespace SymbolImaging
         {
         }
 
-        internal DmiSymbolRenderer(string path, string colors, int mode, string background, int id, bool flagValue, long offsetValue, int symbolWidth, int symbolHeight)
+        internal DmiSymbolRenderer(string path, string colors, int mode, string background, int id, bool flagValue, long symbolHandle, int symbolWidth, int symbolHeight)
         {
             SetFilePath(path);
             SetColorText(colors);
@@ -268,13 +268,13 @@ namespace SymbolImaging
             SetBackgroundColor(background);
             SetSymbolId(id);
             SetFlag(flagValue);
-            SetOffset(offsetValue);
+            SetSymbolHandle(symbolHandle);
             SetWidth(symbolWidth);
             SetHeight(symbolHeight);
             InitializeColors();
         }
 
-        internal DmiSymbolRenderer(byte[] data, string colors, int mode, string background, int id, bool flagValue, long offsetValue, int symbolWidth, int symbolHeight)
+        internal DmiSymbolRenderer(byte[] data, string colors, int mode, string background, int id, bool flagValue, long symbolHandle, int symbolWidth, int symbolHeight)
         {
             SetFileBytes(data);
             SetColorText(colors);
@@ -282,20 +282,20 @@ namespace SymbolImaging
             SetBackgroundColor(background);
             SetSymbolId(id);
             SetFlag(flagValue);
-            SetOffset(offsetValue);
+            SetSymbolHandle(symbolHandle);
             SetWidth(symbolWidth);
             SetHeight(symbolHeight);
             InitializeColors();
         }
 
-        internal DmiSymbolRenderer(byte[] data, string colors, int mode, string background, int id, bool flagValue, long offsetValue, int symbolWidth, int symbolHeight, string transformColorValue)
+        internal DmiSymbolRenderer(byte[] data, string colors, int mode, string background, int id, bool flagValue, long symbolHandle, int symbolWidth, int symbolHeight, string transformColorValue)
         {
             SetColorText(colors);
             SetBackgroundColor(background);
             SetColorMode(mode);
             SetSymbolId(id);
             SetFlag(flagValue);
-            SetOffset(offsetValue);
+            SetSymbolHandle(symbolHandle);
             SetWidth(symbolWidth);
             SetHeight(symbolHeight);
             SetFileBytes(data);
@@ -327,7 +327,7 @@ namespace SymbolImaging
                 SetTransformColor((System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(GetTransformColorText()));
         }
 
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadDmiFile()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadEnhancedCategoryFromFile()
         {
             string file_dir, file_name, file_extension, file_path;
 
@@ -339,62 +339,62 @@ namespace SymbolImaging
 
             SetFileDirectory(file_dir);
             SetFileName(file_name);
-            EnhancedCategory dmi_file = new EnhancedCategory();
-            dmi_file.CategoryPath = GetFilePath();
-            dmi_file.FileName = file_name;
-            dmi_file.ReadCategoryFile(GetOffset());
-            dmi_file.ReadCategoryHeader();
-            CategoryHeaderBase header = dmi_file.EnhancedCategoryFileHeader;
-            SetHeaderText(new string(header.Description));
+            EnhancedCategory category = new EnhancedCategory();
+            category.CategoryPath = GetFilePath();
+            category.FileName = file_name;
+            category.ReadCategoryFile(GetSymbolHandle());
+            category.ReadCategoryHeader();
+            CategoryHeaderBase header = category.EnhancedCategoryFileHeader;
+            SetCategoryDescription(new string(header.Description));
             SetSymbolCount(header.Count);
-            if (dmi_file.SymbolsInCategory != null)
+            if (category.SymbolsInCategory != null)
             {
-                if (dmi_file.SymbolsInCategory.Count >= 1)
+                if (category.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderDmiSymbols(dmi_file.SymbolsInCategory);
+                    return RenderEnhancedSymbols(category.SymbolsInCategory);
                 }
             }
             return null;
         }
 
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadDmiBytes()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadEnhancedCategoryFromBytes()
         {
-            EnhancedCategory xml_file = new EnhancedCategory();
-            xml_file.CategoryFileData = GetFileBytes();
-            xml_file.ReadCategoryFileData(GetOffset());
-            xml_file.ReadCategoryHeaderData();
-            CategoryHeaderBase header = xml_file.EnhancedCategoryFileHeader;
-            SetHeaderText(new string(header.Description));
+            EnhancedCategory category = new EnhancedCategory();
+            category.CategoryFileData = GetFileBytes();
+            category.ReadCategoryFileData(GetSymbolHandle());
+            category.ReadCategoryHeaderData();
+            CategoryHeaderBase header = category.EnhancedCategoryFileHeader;
+            SetCategoryDescription(new string(header.Description));
             SetSymbolCount(header.Count);
-            if (xml_file.SymbolsInCategory != null)
+            if (category.SymbolsInCategory != null)
             {
-                if (xml_file.SymbolsInCategory.Count >= 1)
+                if (category.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderDmiSymbols(xml_file.SymbolsInCategory);
+                    return RenderEnhancedSymbols(category.SymbolsInCategory);
                 }
             }
             return null;
         }
 
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadVizBytes()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadBasicCategoryFromBytes()
         {
-            BasicCategory viz_file = new BasicCategory();
-            viz_file.CategoryFileData = GetFileBytes();
-            viz_file.ReadCategoryFileData(GetOffset());
-            CategoryHeaderBase header = viz_file.CategoryFileHeaderBase;
-            SetHeaderText(new string(header.Description));
+            BasicCategory category = new BasicCategory();
+            category.CategoryFileData = GetFileBytes();
+            category.ReadCategoryFileData(GetSymbolHandle());
+            CategoryHeaderBase header = category.CategoryFileHeaderBase;
+            SetCategoryDescription(new string(header.Description));
             SetSymbolCount(header.Count);
-            if (viz_file.SymbolsInCategory != null)
+            if (category.SymbolsInCategory != null)
             {
-                if (viz_file.SymbolsInCategory.Count >= 1)
+                if (category.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderVizSymbols(viz_file.SymbolsInCategory);
+                    return RenderBasicSymbols(category.SymbolsInCategory);
                 }
             }
             return null;
         }
 
-        internal SYROZA.SymbolFactory.API.ImageData[] LoadVizFile()
+        internal SYROZA.SymbolFactory.API.ImageData[] LoadBasicCategoryFromFile()
         {
             string file_dir, file_name, file_extension, file_path;
 
@@ -406,24 +406,24 @@ namespace SymbolImaging
 
             SetFileDirectory(file_dir);
             SetFileName(file_name);
-            BasicCategory viz_file = new BasicCategory();
-            viz_file.CategoryPath = GetFilePath();
-            viz_file.FileName = file_name;
-            viz_file.ReadCategoryFile(GetOffset());
-            CategoryHeaderBase header = viz_file.CategoryFileHeaderBase;
-            SetHeaderText(new string(header.Description));
+            BasicCategory category = new BasicCategory();
+            category.CategoryPath = GetFilePath();
+            category.FileName = file_name;
+            category.ReadCategoryFile(GetSymbolHandle());
+            CategoryHeaderBase header = category.CategoryFileHeaderBase;
+            SetCategoryDescription(new string(header.Description));
             SetSymbolCount(header.Count);
-            if (viz_file.SymbolsInCategory != null)
+            if (category.SymbolsInCategory != null)
             {
-                if (viz_file.SymbolsInCategory.Count >= 1)
+                if (category.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderVizSymbols(viz_file.SymbolsInCategory);
+                    return RenderBasicSymbols(category.SymbolsInCategory);
                 }
             }
             return null;
         }
 
-        private SYROZA.SymbolFactory.API.ImageData[] RenderVizSymbols(ObservableCollection<SymbolInformationDetails> symbols)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderBasicSymbols(ObservableCollection<SymbolInformationDetails> symbols)
         {
             List<SYROZA.SymbolFactory.API.ImageData> PaImage = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush ibackBrush = System.Windows.Media.Brushes.Transparent;
@@ -774,7 +774,7 @@ namespace SymbolImaging
             }
         }
 
-        private SYROZA.SymbolFactory.API.ImageData[] RenderDmiSymbols(ObservableCollection<SymbolInformationDetails> symbols)
+        private SYROZA.SymbolFactory.API.ImageData[] RenderEnhancedSymbols(ObservableCollection<SymbolInformationDetails> symbols)
         {
             List<SYROZA.SymbolFactory.API.ImageData> PaImage = new List<SYROZA.SymbolFactory.API.ImageData>();
             Brush ibackBrush = System.Windows.Media.Brushes.Transparent;
@@ -1072,14 +1072,14 @@ namespace SymbolImaging
 
             index = 0;
             wsFile = new SYROZA.SymbolFactory.API.ImageData();
-            EnhancedCategory xml_file = new EnhancedCategory();
-            xml_file.CategoryFileData = GetFileBytes();
-            xml_file.ReadSymbolData();
-            if (xml_file.SymbolsInCategory != null)
+            EnhancedCategory category = new EnhancedCategory();
+            category.CategoryFileData = GetFileBytes();
+            category.ReadSymbolData();
+            if (category.SymbolsInCategory != null)
             {
-                if (xml_file.SymbolsInCategory.Count >= 1)
+                if (category.SymbolsInCategory.Count >= 1)
                 {
-                    return RenderSymbol(xml_file.SymbolsInCategory[0], IsNeedThumbnail, ref index);
+                    return RenderSymbol(category.SymbolsInCategory[0], IsNeedThumbnail, ref index);
                 }
             }
 
